@@ -240,6 +240,9 @@ namespace Library
                         else
                             g1.DrawImage(b_render, r, 0, 0, b_render.Width, b_render.Height, GraphicsUnit.Pixel, i1);
                     }
+
+                    i1.Dispose();
+                    i2.Dispose();
                 }
             }
 
@@ -601,13 +604,13 @@ namespace Library
                     float r1 = (float)w / (float)h;
                     if (r1 > the_graph.Ratio)
                     {
-                        dw = (int)((float)h * the_graph.Ratio);
+                        dw = Math.Max((int)((float)h * the_graph.Ratio), 1);
                         dh = h;
                     }
                     else
                     {
                         dw = w;
-                        dh = (int)((float)w / the_graph.Ratio);
+                        dh = Math.Max((int)((float)w / the_graph.Ratio), 1);
                     }
 
                     the_image = the_graph.Draw(dw, dh);
@@ -625,7 +628,8 @@ namespace Library
                     // Every handle glyph is a square whose side is 20% of the image height, and
                     // line thickness and font scale with the height as well. At an image height of
                     // 200, the glyphs are 40x40, the pen is 3.5 pixels and the font is 15 pixels.
-                    h = (int)((float)the_image.Height * 0.2f);
+                    // Like the image, a glyph keeps at least 1 pixel, as a zero-size bitmap throws.
+                    h = Math.Max((int)((float)the_image.Height * 0.2f), 1);
                     w = h;
 
                     b_move = new Bitmap(w, h);

@@ -104,6 +104,11 @@ namespace Library.Tests
 
             c.Size = new Size(20, 20);
             Assert.Equal(back, Pixel(c, 10, 10));
+            // Just past the margins the image is 4 px high at 30x30 and 0 at 25x25; neither
+            // may make a zero-size bitmap.
+            c.Size = new Size(30, 30);
+            c.Size = new Size(25, 25);
+            Assert.Equal(back, Pixel(c, 2, 2));
             c.Size = new Size(424, 324);
             c.TheGraph = null;
             Assert.Equal(back, Pixel(c, 100, 100));

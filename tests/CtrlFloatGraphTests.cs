@@ -104,8 +104,8 @@ namespace Library.Tests
 
             c.Size = new Size(20, 20);
             Assert.Equal(back, Pixel(c, 10, 10));
-            // Just past the margins the image is 4 px high at 30x30 and 0 at 25x25; neither
-            // may make a zero-size bitmap.
+            // Just past the margins the fitted height is 4 px at 30x30 (glyphs round to 0) and
+            // rounds to 0 at 25x25; neither may make a zero-size bitmap.
             c.Size = new Size(30, 30);
             c.Size = new Size(25, 25);
             Assert.Equal(back, Pixel(c, 2, 2));

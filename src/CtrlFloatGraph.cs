@@ -171,10 +171,10 @@ namespace Library
 
                 g1.DrawImage(the_image, the_rect.X, the_rect.Y);
 
-                // Handles are drawn only when the pointer is over the image or a handle (focus 0
-                // or higher). The hovered handle is drawn at 70% alpha and the others at 35%, set
-                // through the alpha term Matrix33.
-                if (!the_graph.IsCustom && (int)m_focus >= 0)
+                // Handles are drawn only when the pointer is over the image or a handle (focus
+                // Image or higher). The hovered handle is drawn at 70% alpha and the others at 35%,
+                // set through the alpha term Matrix33.
+                if (!the_graph.IsCustom && m_focus >= MouseFocus.Image)
                 {
                     ColorMatrix m1 = new ColorMatrix();
                     m1.Matrix00 = 1.0f;
@@ -525,9 +525,9 @@ namespace Library
                 {
                     DisplayDraw();
 
-                    // Image (0) counts as focus for showing handles but keeps the default cursor.
+                    // Image counts as focus for showing handles but keeps the default cursor.
                     // Only actual handles show the hand cursor.
-                    if ((int)m_focus > 0)
+                    if (m_focus > MouseFocus.Image)
                         Cursor = Cursors.Hand;
                     else
                         Cursor = null;

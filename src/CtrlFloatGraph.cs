@@ -100,7 +100,7 @@ namespace Library
                 {
                     // The size of the image does not depend on alignment, so only the position is
                     // recomputed and the bitmap is not redrawn.
-                    the_rect = TheRectangle();
+                    the_rect = ImageRectangle();
                     DisplayDraw();
                 }
             }
@@ -113,7 +113,7 @@ namespace Library
                 y_align = value;
                 if (the_image != null)
                 {
-                    the_rect = TheRectangle();
+                    the_rect = ImageRectangle();
                     DisplayDraw();
                 }
             }
@@ -614,7 +614,7 @@ namespace Library
                     }
 
                     the_image = the_graph.Draw(dw, dh);
-                    the_rect = TheRectangle();
+                    the_rect = ImageRectangle();
 
                     float thickness = (float)the_image.Height * 0.0175f;
                     Pen pen = new Pen(c_glyph, thickness);
@@ -739,7 +739,7 @@ namespace Library
             DisplayDraw();
         }
 
-        private Rectangle TheRectangle()
+        private Rectangle ImageRectangle()
         {
             int x1 = 0;
             int y1 = 0;

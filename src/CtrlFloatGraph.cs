@@ -656,8 +656,8 @@ namespace Library
 
                     float x0 = (float)w / 2f;
                     float y0 = (float)h / 2f;
-                    float r10 = (float)h * 3f / 11f;
-                    float r20 = (float)h * 5f / 11f;
+                    float inner = (float)h * 3f / 11f;
+                    float outer = (float)h * 5f / 11f;
 
                     float theta = 0f;
                     float dx1 = 0f;
@@ -667,48 +667,48 @@ namespace Library
 
                     // The light glyph is a circle of radius 3/11 of the side with six rays out to
                     // 5/11, spaced every 60 degrees.
-                    g2.DrawEllipse(pen, x0 - r10, y0 - r10, r10 * 2f, r10 * 2f);
+                    g2.DrawEllipse(pen, x0 - inner, y0 - inner, inner * 2f, inner * 2f);
 
                     theta = 0 * (float)Math.PI / 3;
-                    dx1 = r10 * (float)Math.Cos(theta);
-                    dy1 = r10 * (float)Math.Sin(theta);
-                    dx2 = r20 * (float)Math.Cos(theta);
-                    dy2 = r20 * (float)Math.Sin(theta);
+                    dx1 = inner * (float)Math.Cos(theta);
+                    dy1 = inner * (float)Math.Sin(theta);
+                    dx2 = outer * (float)Math.Cos(theta);
+                    dy2 = outer * (float)Math.Sin(theta);
                     g2.DrawLine(pen, x0 + dx1, y0 + dy1, x0 + dx2, y0 + dy2);
 
                     theta = 1 * (float)Math.PI / 3;
-                    dx1 = r10 * (float)Math.Cos(theta);
-                    dy1 = r10 * (float)Math.Sin(theta);
-                    dx2 = r20 * (float)Math.Cos(theta);
-                    dy2 = r20 * (float)Math.Sin(theta);
+                    dx1 = inner * (float)Math.Cos(theta);
+                    dy1 = inner * (float)Math.Sin(theta);
+                    dx2 = outer * (float)Math.Cos(theta);
+                    dy2 = outer * (float)Math.Sin(theta);
                     g2.DrawLine(pen, x0 + dx1, y0 + dy1, x0 + dx2, y0 + dy2);
 
                     theta = 2 * (float)Math.PI / 3;
-                    dx1 = r10 * (float)Math.Cos(theta);
-                    dy1 = r10 * (float)Math.Sin(theta);
-                    dx2 = r20 * (float)Math.Cos(theta);
-                    dy2 = r20 * (float)Math.Sin(theta);
+                    dx1 = inner * (float)Math.Cos(theta);
+                    dy1 = inner * (float)Math.Sin(theta);
+                    dx2 = outer * (float)Math.Cos(theta);
+                    dy2 = outer * (float)Math.Sin(theta);
                     g2.DrawLine(pen, x0 + dx1, y0 + dy1, x0 + dx2, y0 + dy2);
 
                     theta = 3 * (float)Math.PI / 3;
-                    dx1 = r10 * (float)Math.Cos(theta);
-                    dy1 = r10 * (float)Math.Sin(theta);
-                    dx2 = r20 * (float)Math.Cos(theta);
-                    dy2 = r20 * (float)Math.Sin(theta);
+                    dx1 = inner * (float)Math.Cos(theta);
+                    dy1 = inner * (float)Math.Sin(theta);
+                    dx2 = outer * (float)Math.Cos(theta);
+                    dy2 = outer * (float)Math.Sin(theta);
                     g2.DrawLine(pen, x0 + dx1, y0 + dy1, x0 + dx2, y0 + dy2);
 
                     theta = 4 * (float)Math.PI / 3;
-                    dx1 = r10 * (float)Math.Cos(theta);
-                    dy1 = r10 * (float)Math.Sin(theta);
-                    dx2 = r20 * (float)Math.Cos(theta);
-                    dy2 = r20 * (float)Math.Sin(theta);
+                    dx1 = inner * (float)Math.Cos(theta);
+                    dy1 = inner * (float)Math.Sin(theta);
+                    dx2 = outer * (float)Math.Cos(theta);
+                    dy2 = outer * (float)Math.Sin(theta);
                     g2.DrawLine(pen, x0 + dx1, y0 + dy1, x0 + dx2, y0 + dy2);
 
                     theta = 5 * (float)Math.PI / 3;
-                    dx1 = r10 * (float)Math.Cos(theta);
-                    dy1 = r10 * (float)Math.Sin(theta);
-                    dx2 = r20 * (float)Math.Cos(theta);
-                    dy2 = r20 * (float)Math.Sin(theta);
+                    dx1 = inner * (float)Math.Cos(theta);
+                    dy1 = inner * (float)Math.Sin(theta);
+                    dx2 = outer * (float)Math.Cos(theta);
+                    dy2 = outer * (float)Math.Sin(theta);
                     g2.DrawLine(pen, x0 + dx1, y0 + dy1, x0 + dx2, y0 + dy2);
 
                     g2.Dispose();
